@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+using HmmmIDE.Syntax;
+
+namespace HmmmIDE.Debug
+{
+    public class MethodManager
+    {
+        #region Delegates
+
+        public delegate void NoRegister();
+
+        public delegate void ThreeRegister(Register rX, Register rY, Register rZ);
+
+        public delegate void OneNumber(short n);
+
+        public delegate void OneRgisterOneNumber(Register rX, short n);
+
+        public delegate void OneRegister(Register rX);
+
+        public delegate void TwoRegister(Register rX, Register rY);
+
+        #endregion
+
+        public Dictionary<string, Delegate> MethodDelegaets { get; set; }
+
+        public MethodManager()
+        {
+            Dictionary<string, string> syntaxData = SyntaxManager.CommandRegex;
+            MethodDelegaets = new Dictionary<string, Delegate>();
+            foreach (KeyValuePair<string, string> pair in syntaxData)
+            {
+                string name = pair.Key;
+                MethodInfo mi = typeof (Methods).GetMethod(name);
+                int parameterCount = mi.GetParameters().Length;
+                Delegate del = null;
+
+                if (parameterCount == 3)
+                {
+                    del = Delegate.CreateDelegate(typeof (ThreeRegister), mi);
+                }
+                else if (parameterCount == 2)
+                {
+                    var parameters = mi.GetParameters();
+                    if (parameters.Any(element => element.ParameterType == typeof (short)))
+                    {
+                        del = Delegate.CreateDelegate(typeof (OneRgisterOneNumber), mi);
+                    }
+                    else
+                    {
+                        del = Delegate.CreateDelegate(typeof (TwoRegister), mi);
+                    }
+                }
+                else if (parameterCount == 1)
+                {
+                    if (mi.GetParameters().Any(element => element.ParameterType == typeof (short)))
+                    {
+                        del = Delegate.CreateDelegate(typeof (OneNumber), mi);
+                    }
+                    else
+                    {
+                        del = Delegate.CreateDelegate(typeof (OneRegister), mi);
+                    }
+                }
+                else
+                {
+                    del = Delegate.CreateDelegate(typeof (NoRegister), mi);
+                }
+                MethodDelegaets.Add(pair.Key, del);
+            }
+        }
+
+        public Delegate GetMethod(string commandCode)
+        {
+            return MethodDelegaets[commandCode];
+        }
+    }
+}

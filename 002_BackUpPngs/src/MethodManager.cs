@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using HmmmIDE;
+
+namespace HmmmIDE.Debugger
+{
+    public class MethodManager
+    {
+        public delegate void NoRegister();
+        public delegate void OneRegister(Register rX);
+        public delegate void OneNumber(short n);
+        public delegate void OneRgisterOneNumber(Register rX, short n);
+        public delegate void TwoRegister(Register rX,Register rY);
+        public delegate void ThreeRegister(Register rX, Register rY, Register rZ);
+        public Dictionary<string, Delegate> MethodDelegaets { get; set; }
+
+        public MethodManager()
+        {
+            var commands = MainWindow.CommandRegex;
+            MethodDelegaets = new Dictionary<string, Delegate>();
+            foreach (var pair in commands)
+            {
+                string key = pair.Key;
+                MethodInfo method = typeof(Methods).GetMethod(key);
+                int paraCount = method.GetParameters().Length;
+                Delegate methodDelegate = null;
+                if (paraCount == 3)
+                {
+                    methodDelegate = Delegate.CreateDelegate(typeof(ThreeRegister), method);
+                }
+                else if (paraCount == 2)
+                {
+                    ParameterInfo[] paras = method.GetParameters();
+                    if (paras.Any(element=>element.ParameterType==typeof(short))){
+                        methodDelegate = Delegate.CreateDelegate(typeof(OneRgisterOneNumber), method); 
+                    }
+                    else
+                    {
+                        methodDelegate = Delegate.CreateDelegate(typeof(TwoRegister), method);
+                    }
+                }
+                else if (paraCount == 1)
+                {
+                    if (method.GetParameters().Any(element => element.ParameterType == typeof(short)))
+                    {
+                        methodDelegate = Delegate.CreateDelegate(typeof(OneNumber), method);
+                    }
+                    else
+                    {
+                        methodDelegate = Delegate.CreateDelegate(typeof(OneRegister), method);
+                    }
+                }
+                else
+                {
+                    methodDelegate = Delegate.CreateDelegate(typeof(NoRegister), method);
+                }
+                MethodDelegaets.Add(pair.Key, methodDelegate);
+            }
+        }
+
+        public Delegate GetMethod(string lineCode)
+        {
+            return MethodDelegaets[lineCode];
+        }
+
+    }
+}
