@@ -247,7 +247,7 @@ namespace HmmmIDE
         private bool IsInComment()
         {
             int currentOffset = hmmmEditor.CaretOffset-1;
-            DocumentLocation location = hmmmEditor.Document.GetLocation(currentOffset);
+            TextLocation location = hmmmEditor.Document.GetLocation(currentOffset);
             int offset = hmmmEditor.Document.GetOffset(location);
             string currentChar = hmmmEditor.Document.GetText(offset,1);
             DocumentLine currentLine = hmmmEditor.Document.GetLineByOffset(hmmmEditor.CaretOffset);

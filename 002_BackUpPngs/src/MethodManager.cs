@@ -18,7 +18,7 @@ namespace HmmmIDE.Debugger
 
         public MethodManager()
         {
-            var commands = MainWindow.CommandRegex;
+            var commands = Syntax.SyntaxManager.CommandRegex;
             MethodDelegaets = new Dictionary<string, Delegate>();
             foreach (var pair in commands)
             {

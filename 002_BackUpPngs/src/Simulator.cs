@@ -109,7 +109,7 @@ namespace HmmmIDE.Debugger
 
             int found = 0;
             string lineCommand="";
-            foreach (var item in MainWindow.CommandRegex)
+            foreach (var item in Syntax.SyntaxManager.CommandRegex)
             {
                 if (Regex.IsMatch(code, item.Value))
                 {
@@ -122,7 +122,7 @@ namespace HmmmIDE.Debugger
                 throw new Exception("Two instructions in one line");
             }
 
-            Regex regex = new Regex(MainWindow.CommandRegex[lineCommand]);
+            Regex regex = new Regex(Syntax.SyntaxManager.CommandRegex[lineCommand]);
             code = regex.Match(code).Value;
 
             string[] strs = code.Split(new char[] { ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);

@@ -5,7 +5,7 @@ using System.Threading;
 using MahApps.Metro.Controls;
 using System.Windows.Input;
 using ICSharpCode.AvalonEdit;
-namespace HmmmIDE.Debugger {
+namespace HmmmIDE.Debug {
     /// <summary>
     /// Debugger.xaml 的交互逻辑
     /// </summary>
@@ -29,9 +29,9 @@ namespace HmmmIDE.Debugger {
             RegisterList.ItemsSource = DebugService.Registers;
             this.mInstructions = instrctions;
             this._ShouldContinue = simulator._ShouldContinue;
-            simulator.CommandExecutedHandler += UpdateUIEvent;
-            simulator.SimulationFinishedHandler += FinishUIEvent;
-            simulator.SimulationFinishedHandler += SetExecutionStateEvent;
+            simulator.CommandExecuted += UpdateUIEvent;
+            simulator.SimulationFinished += FinishUIEvent;
+            simulator.SimulationFinished += SetExecutionStateEvent;
             this._hmmmEditor = editor;
             simulator.Run();
         }
@@ -50,7 +50,7 @@ namespace HmmmIDE.Debugger {
             this.simulator.Stop();
         }
 
-        private void UpdateUIEvent(Simulator.SimulatorEvent e) {
+        private void UpdateUIEvent(object sender, Simulator.SimulatorEventArgs e) {
 
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
                 delegate {
@@ -61,7 +61,7 @@ namespace HmmmIDE.Debugger {
                     this._hmmmEditor.Select(line.Offset, line.Length);
                 }));
         }
-        private void FinishUIEvent() {
+        private void FinishUIEvent(object sender, EventArgs e) {
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
                         delegate {
                             this.RegisterList.ItemsSource = null;
@@ -69,7 +69,7 @@ namespace HmmmIDE.Debugger {
                             this.lblIndicator.Content = string.Format("Execution Finished");
                         }));
         }
-        private void SetExecutionStateEvent() {
+        private void SetExecutionStateEvent(object sender, EventArgs e) {
             this.CanContinue = false;
         }
 
