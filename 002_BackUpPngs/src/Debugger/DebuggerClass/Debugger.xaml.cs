@@ -80,8 +80,8 @@ namespace HmmmIDE.Debug {
         }
 
         private void ExecuteToEndMethod(object sender, ExecutedRoutedEventArgs e) {
-            this._ShouldContinue.Set();
             DebugService.ShouldStop = false;
+            this._ShouldContinue.Set();
         }
     }
 }
