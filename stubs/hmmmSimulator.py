@@ -125,7 +125,7 @@ def main_echoing():
         return main()
     import termios
     mono_attributes = termios.tcgetattr(sys.stdin)
-    attributes = termios.tcgetattr(sys.stdin)
+    attributes = list(mono_attributes)
     attributes[3] |= termios.ECHO
     termios.tcsetattr(sys.stdin, termios.TCSANOW, attributes)
     try:
