@@ -71,6 +71,7 @@ namespace HmmmIDE.Tests
         [Theory]
         [InlineData("4 jeqzn r2, 9", 9)]
         [InlineData("12 jumpn 3", 3)]
+        [InlineData("120 jumpn 105", 105)]
         [InlineData("5 calln r14 10 # call", 10)]
         [InlineData("4 add r1 r2 r3", -1)]
         [InlineData("4 setn r1 9", -1)]

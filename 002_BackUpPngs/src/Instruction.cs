@@ -46,7 +46,7 @@ namespace HmmmIDE.Intellisense
                 if (Regex.IsMatch(Text, jumpPattern))
                 {
                     string lineNumberString = Regex.Match(Text, @",?\s{1,}\d{1,}").Value;
-                    lineNumberString = Regex.Match(lineNumberString, @"\d{1,2}").Value;
+                    lineNumberString = Regex.Match(lineNumberString, @"\d{1,}").Value;
                     int result = 0;
                     if (Int32.TryParse(lineNumberString, out result))
                     {
