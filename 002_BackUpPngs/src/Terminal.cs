@@ -60,13 +60,12 @@ namespace HmmmIDE.Debugger
         }
         private void Write(string text)
         {
-            int oldPromptIndex = LastPomptIndex;
             string insertedText = text + (text.EndsWith("\n") ? "" : "\n");
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 this.Text += insertedText;
                 this.CaretIndex = this.Text.Length;
-                this.LastPomptIndex = oldPromptIndex + insertedText.Length;
+                this.LastPomptIndex += insertedText.Length;
                 this.Focus();
             }));
         }

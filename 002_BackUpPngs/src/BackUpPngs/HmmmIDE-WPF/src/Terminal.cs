@@ -63,14 +63,13 @@ namespace HmmmIDE.Debug
         }
         private void Write(string text)
         {
-            int oldPromptIndex = _lastPomptIndex;
             string insertedText = text+(text.EndsWith("\n") ? "" : "\n");
             Dispatcher.BeginInvoke(new Action(()
                                               =>
                                                   {
                                                       Text += insertedText;
                                                       CaretIndex = Text.Length;
-                                                      _lastPomptIndex = oldPromptIndex + insertedText.Length;
+                                                      _lastPomptIndex += insertedText.Length;
                                                       Focus();
                                                   }
                                    ));
