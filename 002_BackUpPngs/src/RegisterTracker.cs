@@ -75,7 +75,7 @@ namespace HmmmIDE.Intellisense
                     {
                         int countDiff = InstructionList.Count - _oldInstructionList.Length;
                         refLineNumber += countDiff;
-                        if (InstructionList[refLineNumber].CompareTo(_oldInstructionList[instriction.ReferenceLineNumber]) == 0)
+                        if (refLineNumber >= 0 && InstructionList[refLineNumber].CompareTo(_oldInstructionList[instriction.ReferenceLineNumber]) == 0)
                         {
                             ChangeRefrenceumber(instriction.LineNumber);
 
