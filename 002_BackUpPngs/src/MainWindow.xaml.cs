@@ -146,7 +146,7 @@ namespace HmmmIDE
             LoadHightLightRule();
             hmmmEditor.TextArea.TextEntering += TextArea_TextEntering;
             hmmmEditor.TextArea.TextEntered += TextArea_TextEntered;
-            hmmmEditor.TextArea.TextEntered += IsCodeChanged;
+            hmmmEditor.Document.TextChanged += IsCodeChanged;
             _inputNumber = new Regex(@"n\s{1,}r\d{1,}\s*,\s*");
             hmmmEditor.Focus();
             _registerTracker = new RegisterTracker(hmmmEditor);
@@ -169,7 +169,7 @@ namespace HmmmIDE
             }
         }
 
-        private void IsCodeChanged(object sender, TextCompositionEventArgs e)
+        private void IsCodeChanged(object sender, EventArgs e)
         {
             
             IsChanged = true;
@@ -411,8 +411,10 @@ namespace HmmmIDE
 
         private void RunCodeViaIDE(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterTracker tracker = new RegisterTracker(this.hmmmEditor);
+            RegisterTracker tracker = _registerTracker;
+            bool isChanged = IsChanged;
             tracker.UpdateRegisterNumber();
+            IsChanged = isChanged;
             Debug.Debugger debugger = new Debug.Debugger(tracker.InstructionList.ToArray(),this.hmmmEditor);
             hmmmEditor.IsReadOnly = true;
             debugger.Show();
