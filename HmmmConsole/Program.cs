@@ -27,8 +27,7 @@ namespace HmmmConsole
                 Console.ReadLine();
                 return;
             }
-            Assembly assembly = Assembly.GetExecutingAssembly();
-            string location = assembly.Location;
+            string location = Assembly.GetExecutingAssembly().Location;
             string pythonPath = getPath();
             if (pythonPath == "")
             {

@@ -384,9 +384,7 @@ namespace HmmmIDE
 
         private void RunCodeViaPython(object sender, ExecutedRoutedEventArgs e)
         {
-            var myassm = Assembly.GetExecutingAssembly();
-            string codeLocation = myassm.Location;
-            codeLocation = System.IO.Path.GetDirectoryName(codeLocation);
+            string codeLocation = System.IO.Path.GetDirectoryName(_myAssembly.Location);
             string filePath = System.IO.Path.Combine(codeLocation, "HmmmConsole.exe");
             if (!File.Exists(filePath))
             {
@@ -405,17 +403,16 @@ namespace HmmmIDE
             {
                 writer.Write(hmmmEditor.Document.Text);
             }
-            Process app = Process.Start(processInfo);
+            Process.Start(processInfo);
 
         }
 
         private void RunCodeViaIDE(object sender, ExecutedRoutedEventArgs e)
         {
-            RegisterTracker tracker = _registerTracker;
             bool isChanged = IsChanged;
-            tracker.UpdateRegisterNumber();
+            _registerTracker.UpdateRegisterNumber();
             IsChanged = isChanged;
-            Debug.Debugger debugger = new Debug.Debugger(tracker.InstructionList.ToArray(),this.hmmmEditor);
+            Debug.Debugger debugger = new Debug.Debugger(_registerTracker.InstructionList.ToArray(),this.hmmmEditor);
             hmmmEditor.IsReadOnly = true;
             debugger.Show();
         }

@@ -36,13 +36,11 @@ namespace HmmmIDE.Debug
           }
           public static void Write(string text)
           {
-              TerminalEventArgs e=new TerminalEventArgs(text);
-              OutputRequested(typeof (DebugService),e);
+              OutputRequested(typeof (DebugService), new TerminalEventArgs(text));
           }
           public static void Write(short value)
           {
-              TerminalEventArgs e = new TerminalEventArgs(value.ToString());
-              OutputRequested(typeof (DebugService), e);
+              OutputRequested(typeof (DebugService), new TerminalEventArgs(value.ToString()));
           }
 
           public static short Read()

@@ -29,12 +29,10 @@ namespace HmmmIDE.Debug
 
         public MethodManager()
         {
-            Dictionary<string, string> syntaxData = SyntaxManager.CommandRegex;
             MethodDelegaets = new Dictionary<string, Delegate>();
-            foreach (KeyValuePair<string, string> pair in syntaxData)
+            foreach (KeyValuePair<string, string> pair in SyntaxManager.CommandRegex)
             {
-                string name = pair.Key;
-                MethodInfo mi = typeof (Methods).GetMethod(name);
+                MethodInfo mi = typeof (Methods).GetMethod(pair.Key);
                 int parameterCount = mi.GetParameters().Length;
                 Delegate del = null;
 

@@ -64,19 +64,19 @@ namespace HmmmIDE.Debug
 
         public static void mul(Register rX, Register rY, Register rZ)
         {
-            rX.Value = checked ((short) ((int) rY.Value*(int) rZ.Value));
+            rX.Value = checked ((short) (rY.Value*rZ.Value));
             DebugService.PC = checked (DebugService.PC + 1);
         }
 
         public static void div(Register rX, Register rY, Register rZ)
         {
-            rX.Value = (short) ((int) rY.Value/(int) rZ.Value);
+            rX.Value = (short) (rY.Value/rZ.Value);
             ++DebugService.PC; 
         }
 
         public static void mod(Register rX, Register rY, Register rZ)
         {
-            rX.Value = (short) ((int) rY.Value%(int) rZ.Value);
+            rX.Value = (short) (rY.Value%rZ.Value);
             ++DebugService.PC;
         }
 
@@ -118,25 +118,25 @@ namespace HmmmIDE.Debug
 
         public static void loadn(Register rX, short n)
         {
-            rX.Value = DebugService.Memory[(int) n];
+            rX.Value = DebugService.Memory[n];
             ++DebugService.PC;
         }
 
         public static void storen(Register rX, short n)
         {
-            DebugService.Memory[(int) n] = rX.Value;
+            DebugService.Memory[n] = rX.Value;
             ++DebugService.PC;
         }
 
         public static void loadr(Register rX, Register rY)
         {
-            rX.Value = DebugService.Memory[(int) rY.Value];
+            rX.Value = DebugService.Memory[rY.Value];
             ++DebugService.PC;
         }
 
         public static void storer(Register rX, Register rY)
         {
-            DebugService.Memory[(int) rY.Value] = rX.Value;
+            DebugService.Memory[rY.Value] = rX.Value;
             ++DebugService.PC;
         }
     }

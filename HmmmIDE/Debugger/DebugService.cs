@@ -50,16 +50,11 @@ namespace HmmmIDE.Debugger {
         }
 
         public static void Write(string text) {
-            TerminalEventArg e = new TerminalEventArg(text);
-
-            OutputRequested(typeof(DebugService), e);
+            OutputRequested(typeof(DebugService), new TerminalEventArg(text));
         }
 
         public static void Write(short value) {
-            TerminalEventArg e = new TerminalEventArg(value.ToString());
-
-            OutputRequested(typeof(DebugService), e);
-
+            OutputRequested(typeof(DebugService), new TerminalEventArg(value.ToString()));
         }
 
         public static short Read() {

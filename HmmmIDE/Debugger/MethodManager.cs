@@ -18,12 +18,10 @@ namespace HmmmIDE.Debugger
 
         public MethodManager()
         {
-            var commands = Syntax.SyntaxManager.CommandRegex;
             MethodDelegaets = new Dictionary<string, Delegate>();
-            foreach (var pair in commands)
+            foreach (var pair in Syntax.SyntaxManager.CommandRegex)
             {
-                string key = pair.Key;
-                MethodInfo method = typeof(Methods).GetMethod(key);
+                MethodInfo method = typeof(Methods).GetMethod(pair.Key);
                 int paraCount = method.GetParameters().Length;
                 Delegate methodDelegate = null;
                 if (paraCount == 3)
