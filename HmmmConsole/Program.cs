@@ -8,7 +8,7 @@ namespace HmmmConsole
 {
     public class Program
     {
-        private static string getPath()
+        private static string GetPythonPath()
         {
             RegistryKey commandKey = Registry.ClassesRoot.OpenSubKey("Python.File\\shell\\open\\command", false);
             if (commandKey != null)
@@ -28,7 +28,7 @@ namespace HmmmConsole
                 return;
             }
             string location = Assembly.GetExecutingAssembly().Location;
-            string pythonPath = getPath();
+            string pythonPath = GetPythonPath();
             if (pythonPath == "")
             {
                 Console.WriteLine("Cannot find Python 3");

@@ -128,7 +128,7 @@ namespace HmmmIDE
                 }
             }
         }
-        private List<ICompletionData> _commandCommpletionData;
+        private List<ICompletionData> _commandCompletionData;
         private List<ICompletionData> _registerCompletionData;
 
         private string WinTitle = "untitled.hmmm";
@@ -143,7 +143,7 @@ namespace HmmmIDE
 
             this._myAssembly = Assembly.GetExecutingAssembly();
             SyntaxManager.Load();
-            LoadHightLightRule();
+            LoadHighLightRule();
             hmmmEditor.TextArea.TextEntering += TextArea_TextEntering;
             hmmmEditor.TextArea.TextEntered += TextArea_TextEntered;
             hmmmEditor.Document.TextChanged += IsCodeChanged;
@@ -160,10 +160,10 @@ namespace HmmmIDE
             }
 
             //load instructions completion data
-            _commandCommpletionData = new List<ICompletionData>();
+            _commandCompletionData = new List<ICompletionData>();
             foreach (var command in SyntaxManager.CommandDescription)
             {
-                _commandCommpletionData.Add(
+                _commandCompletionData.Add(
                     new InstructionCompletionData(command.Key, 
                         SyntaxManager.CommandDescription[command.Key],SyntaxManager.CommandUsage[command.Key]));
             }
@@ -215,7 +215,7 @@ namespace HmmmIDE
                 }
                 else
                 {
-                    foreach (var instruction in _commandCommpletionData)
+                    foreach (var instruction in _commandCompletionData)
                     {
                         data.Add(instruction);
                     }
@@ -265,7 +265,7 @@ namespace HmmmIDE
             
         }
 
-        private void LoadHightLightRule()
+        private void LoadHighLightRule()
         {
 
             using (Stream s = _myAssembly.GetManifestResourceStream("HmmmIDE.Syntax.SyntaxHighLight.xml"))

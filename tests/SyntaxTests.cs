@@ -56,7 +56,7 @@ namespace HmmmIDE.Tests
             var methods = typeof(Methods).GetMethods(BindingFlags.Public | BindingFlags.Static).Select(m => m.Name);
 
             Assert.Equal(methods.OrderBy(name => name), SyntaxManager.CommandRegex.Keys.OrderBy(name => name));
-            Assert.All(new MethodManager().MethodDelegaets, pair => Assert.Equal(pair.Key, pair.Value.Method.Name));
+            Assert.All(new MethodManager().MethodDelegates, pair => Assert.Equal(pair.Key, pair.Value.Method.Name));
         }
 
         [Fact]

@@ -23,11 +23,11 @@ namespace HmmmIDE.Debug {
         AutoResetEvent _ShouldContinue;
         private TextEditor _hmmmEditor;
 
-        public Debugger(Instruction[] instrctions, TextEditor editor) {
-            simulator = new Simulator(instrctions);
+        public Debugger(Instruction[] instructions, TextEditor editor) {
+            simulator = new Simulator(instructions);
             InitializeComponent();
             RegisterList.ItemsSource = DebugService.Registers;
-            this.mInstructions = instrctions;
+            this.mInstructions = instructions;
             this._ShouldContinue = simulator._ShouldContinue;
             simulator.CommandExecuted += UpdateUIEvent;
             simulator.SimulationFinished += FinishUIEvent;

@@ -17,7 +17,7 @@ namespace HmmmIDE.Debug
 
         public delegate void OneNumber(short n);
 
-        public delegate void OneRgisterOneNumber(Register rX, short n);
+        public delegate void OneRegisterOneNumber(Register rX, short n);
 
         public delegate void OneRegister(Register rX);
 
@@ -25,11 +25,11 @@ namespace HmmmIDE.Debug
 
         #endregion
 
-        public Dictionary<string, Delegate> MethodDelegaets { get; set; }
+        public Dictionary<string, Delegate> MethodDelegates { get; set; }
 
         public MethodManager()
         {
-            MethodDelegaets = new Dictionary<string, Delegate>();
+            MethodDelegates = new Dictionary<string, Delegate>();
             foreach (KeyValuePair<string, string> pair in SyntaxManager.CommandRegex)
             {
                 MethodInfo mi = typeof (Methods).GetMethod(pair.Key);
@@ -45,7 +45,7 @@ namespace HmmmIDE.Debug
                     var parameters = mi.GetParameters();
                     if (parameters.Any(element => element.ParameterType == typeof (short)))
                     {
-                        del = Delegate.CreateDelegate(typeof (OneRgisterOneNumber), mi);
+                        del = Delegate.CreateDelegate(typeof (OneRegisterOneNumber), mi);
                     }
                     else
                     {
@@ -67,13 +67,13 @@ namespace HmmmIDE.Debug
                 {
                     del = Delegate.CreateDelegate(typeof (NoRegister), mi);
                 }
-                MethodDelegaets.Add(pair.Key, del);
+                MethodDelegates.Add(pair.Key, del);
             }
         }
 
         public Delegate GetMethod(string commandCode)
         {
-            return MethodDelegaets[commandCode];
+            return MethodDelegates[commandCode];
         }
     }
 }

@@ -61,10 +61,10 @@ namespace HmmmIDE.Debug
                     {
                         _ShouldContinue.WaitOne();
                     }
-                    object[] paramters = GetParameters(mInstructions[DebugService.PC].Text);
-                    String functionName = (String) paramters[0];
-                    object[] functionParameters = new object[paramters.Length - 1];
-                    Array.Copy(paramters, 1, functionParameters, 0, paramters.Length - 1);
+                    object[] parameters = GetParameters(mInstructions[DebugService.PC].Text);
+                    String functionName = (String) parameters[0];
+                    object[] functionParameters = new object[parameters.Length - 1];
+                    Array.Copy(parameters, 1, functionParameters, 0, parameters.Length - 1);
                     Delegate del = mm.GetMethod(functionName);
                     del.DynamicInvoke(functionParameters);
                     ++i;
@@ -130,27 +130,27 @@ namespace HmmmIDE.Debug
             var regex = new Regex(SyntaxManager.CommandRegex[command]);
             code = regex.Match(code).Value;
             var parameters = code.Split(new[] {',', ' ', '\t'}, StringSplitOptions.RemoveEmptyEntries);
-            object[] temp = new object[parameters.Length - 1];
+            object[] result = new object[parameters.Length - 1];
             for (int i = 2; i < parameters.Length; i++)
             {
                 if (parameters[i][0] == 'r')
                 {
-                    temp[i - 1] = DebugService.GetRegisterByName(parameters[i]);
+                    result[i - 1] = DebugService.GetRegisterByName(parameters[i]);
                 }
                 else
                 {
-                    temp[i - 1] = Int16.Parse(parameters[i]);
+                    result[i - 1] = Int16.Parse(parameters[i]);
                 }
             }
-            temp[0] = command;
-            foreach (var item in temp)
+            result[0] = command;
+            foreach (var item in result)
             {
                 if (item == null)
                 {
                     throw new Exception("Syntax error at " + parameters[0]);
                 }
             }
-            return temp;
+            return result;
         }
     }
 }

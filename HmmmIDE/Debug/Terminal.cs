@@ -8,7 +8,7 @@ namespace HmmmIDE.Debug
 {
     public class Terminal : TextBox
     {
-        private volatile int _lastPomptIndex = 0;
+        private volatile int _lastPromptIndex = 0;
         private bool _isSystemBeepEnabled=true;
         
         public Terminal()
@@ -27,7 +27,7 @@ namespace HmmmIDE.Debug
                 e.Handled = true;
                 return;
             }
-            if (CaretIndex < _lastPomptIndex)
+            if (CaretIndex < _lastPromptIndex)
             {
                 if(_isSystemBeepEnabled)
                     System.Media.SystemSounds.Beep.Play();
@@ -36,13 +36,13 @@ namespace HmmmIDE.Debug
                 if(e.Key==Key.Back||e.Key==Key.Delete)
                     e.Handled = true;
             }
-            else if (CaretIndex == _lastPomptIndex && e.Key == Key.Back)
+            else if (CaretIndex == _lastPromptIndex && e.Key == Key.Back)
             {
                 if(_isSystemBeepEnabled)
                     System.Media.SystemSounds.Beep.Play();
                 e.Handled = true;
             }
-            else if (CaretIndex == _lastPomptIndex && e.Key == Key.Left)
+            else if (CaretIndex == _lastPromptIndex && e.Key == Key.Left)
             {
                 if(_isSystemBeepEnabled)
                     System.Media.SystemSounds.Beep.Play();
@@ -69,7 +69,7 @@ namespace HmmmIDE.Debug
                                                   {
                                                       Text += insertedText;
                                                       CaretIndex = Text.Length;
-                                                      _lastPomptIndex += insertedText.Length;
+                                                      _lastPromptIndex += insertedText.Length;
                                                       Focus();
                                                   }
                                    ));
@@ -91,14 +91,14 @@ namespace HmmmIDE.Debug
 
         protected virtual void HandleEnterKey()
         {
-            string temp = Text.Substring(_lastPomptIndex);
+            string input = Text.Substring(_lastPromptIndex);
             Text += "\n";
             ChangeReadOnly(true);
-            _lastPomptIndex += temp.Length+1;
+            _lastPromptIndex += input.Length+1;
             short parsedNumber = 0;
-            if (Int16.TryParse(temp, out parsedNumber))
+            if (Int16.TryParse(input, out parsedNumber))
             {
-                DebugService.IOValue = temp;
+                DebugService.IOValue = input;
                 DebugService._WaitForEnter.Set();
                 return;
             }

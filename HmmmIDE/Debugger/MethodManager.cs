@@ -11,14 +11,14 @@ namespace HmmmIDE.Debugger
         public delegate void NoRegister();
         public delegate void OneRegister(Register rX);
         public delegate void OneNumber(short n);
-        public delegate void OneRgisterOneNumber(Register rX, short n);
+        public delegate void OneRegisterOneNumber(Register rX, short n);
         public delegate void TwoRegister(Register rX,Register rY);
         public delegate void ThreeRegister(Register rX, Register rY, Register rZ);
-        public Dictionary<string, Delegate> MethodDelegaets { get; set; }
+        public Dictionary<string, Delegate> MethodDelegates { get; set; }
 
         public MethodManager()
         {
-            MethodDelegaets = new Dictionary<string, Delegate>();
+            MethodDelegates = new Dictionary<string, Delegate>();
             foreach (var pair in Syntax.SyntaxManager.CommandRegex)
             {
                 MethodInfo method = typeof(Methods).GetMethod(pair.Key);
@@ -32,7 +32,7 @@ namespace HmmmIDE.Debugger
                 {
                     ParameterInfo[] paras = method.GetParameters();
                     if (paras.Any(element=>element.ParameterType==typeof(short))){
-                        methodDelegate = Delegate.CreateDelegate(typeof(OneRgisterOneNumber), method); 
+                        methodDelegate = Delegate.CreateDelegate(typeof(OneRegisterOneNumber), method); 
                     }
                     else
                     {
@@ -54,13 +54,13 @@ namespace HmmmIDE.Debugger
                 {
                     methodDelegate = Delegate.CreateDelegate(typeof(NoRegister), method);
                 }
-                MethodDelegaets.Add(pair.Key, methodDelegate);
+                MethodDelegates.Add(pair.Key, methodDelegate);
             }
         }
 
         public Delegate GetMethod(string lineCode)
         {
-            return MethodDelegaets[lineCode];
+            return MethodDelegates[lineCode];
         }
 
     }

@@ -17,7 +17,7 @@ namespace HmmmIDE.Debugger
             DebugService.OutputRequested += OnOutputRequested;
         }
 
-        private volatile int LastPomptIndex;
+        private volatile int LastPromptIndex;
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
@@ -27,19 +27,19 @@ namespace HmmmIDE.Debugger
                 e.Handled = true;
                 return;
             }
-            if (CaretIndex < LastPomptIndex)
+            if (CaretIndex < LastPromptIndex)
             {
                 if (IsSystemBeepEnabled) SystemSounds.Beep.Play();
                 CaretIndex = Text.Length;
                 e.Handled = false;
                 if (e.Key == Key.Back || e.Key == Key.Delete) e.Handled = true;
             }
-            else if (CaretIndex == LastPomptIndex && e.Key == Key.Back)
+            else if (CaretIndex == LastPromptIndex && e.Key == Key.Back)
             {
                 if (IsSystemBeepEnabled) SystemSounds.Beep.Play();
                 e.Handled = true;
             }
-            else if (CaretIndex == LastPomptIndex && e.Key == Key.Left)
+            else if (CaretIndex == LastPromptIndex && e.Key == Key.Left)
             {
                 if (IsSystemBeepEnabled) SystemSounds.Beep.Play();
                 e.Handled = true;
@@ -65,7 +65,7 @@ namespace HmmmIDE.Debugger
             {
                 this.Text += insertedText;
                 this.CaretIndex = this.Text.Length;
-                this.LastPomptIndex += insertedText.Length;
+                this.LastPromptIndex += insertedText.Length;
                 this.Focus();
             }));
         }
@@ -87,10 +87,10 @@ namespace HmmmIDE.Debugger
         protected virtual void HandleEnterKey()
         {
 
-            string input = Text.Substring(LastPomptIndex);
+            string input = Text.Substring(LastPromptIndex);
             this.Text += "\n";
             ChangeReadOnly(true);
-            LastPomptIndex += input.Length + 1;
+            LastPromptIndex += input.Length + 1;
             short number = 0;
             if (short.TryParse(input, out number))
             {

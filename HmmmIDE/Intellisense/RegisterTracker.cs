@@ -66,31 +66,31 @@ namespace HmmmIDE.Intellisense
                 DocumentLine line = _hmmmEditor.Document.GetLineByNumber(InstructionList[i].LineNumber);
                 _hmmmEditor.Document.Replace(line, InstructionList[i].Text);
             }
-            foreach (var instriction in InstructionList)
+            foreach (var instruction in InstructionList)
             {
-                if (instriction.ReferenceLineNumber != -1 && instriction.ReferenceLineNumber < _oldInstructionList.Length)
+                if (instruction.ReferenceLineNumber != -1 && instruction.ReferenceLineNumber < _oldInstructionList.Length)
                 {
-                    var refLineNumber = instriction.ReferenceLineNumber;
+                    var refLineNumber = instruction.ReferenceLineNumber;
                     if (InstructionList.Count <= refLineNumber)
                     {
                         int countDiff = InstructionList.Count - _oldInstructionList.Length;
                         refLineNumber += countDiff;
-                        if (refLineNumber >= 0 && InstructionList[refLineNumber].CompareTo(_oldInstructionList[instriction.ReferenceLineNumber]) == 0)
+                        if (refLineNumber >= 0 && InstructionList[refLineNumber].CompareTo(_oldInstructionList[instruction.ReferenceLineNumber]) == 0)
                         {
-                            ChangeRefrenceumber(instriction.LineNumber);
+                            ChangeReferenceNumber(instruction.LineNumber);
 
                         }
                     }
-                    else if (InstructionList[instriction.ReferenceLineNumber].CompareTo(_oldInstructionList[instriction.ReferenceLineNumber]) != 0)
+                    else if (InstructionList[instruction.ReferenceLineNumber].CompareTo(_oldInstructionList[instruction.ReferenceLineNumber]) != 0)
                     {
-                        ChangeRefrenceumber(instriction.LineNumber);
+                        ChangeReferenceNumber(instruction.LineNumber);
                     }
                 }
             }
             _oldInstructionCount = InstructionList.Count;
             _oldInstructionList = null;
         }
-        private void ChangeRefrenceumber(int lineNumber)
+        private void ChangeReferenceNumber(int lineNumber)
         {
             var regex = new Regex(_jumpPattern);
             var lineToChange = _hmmmEditor.Document.Lines[lineNumber-1];
